@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using SinkConfigTool;
 using ConfigItem;
-using ToolCommon;
 
 namespace ConfigXml
 {

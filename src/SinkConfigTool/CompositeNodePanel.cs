@@ -5,7 +5,6 @@ using System.Data;
 using System.Collections.Generic;
 
 using ConfigItem;
-using ToolCommon;
 
 namespace SinkConfigTool
 {
