@@ -36,7 +36,7 @@ namespace SinkConfigTool
         /// Every event must appear in each state's row, even as null, because ProcessEvent indexes
         /// the inner dictionary directly and a missing key throws instead of being ignored.
         /// </summary>
-        private enum Events
+        public enum Events
         {
             ConnectDevice,
             DeviceConnected,
@@ -326,6 +326,15 @@ namespace SinkConfigTool
             // Online_Configurable_No_Config returns false.
             if (State == States.Online_Configurable_Config) { return true; }
             return false;
+        }
+
+        /// <summary>
+        /// Whether the current state has a transition for the event; the GUI enables its menu
+        /// functions from this.
+        /// </summary>
+        public bool isEventAllowed(Events theEvent)
+        {
+            return fsmTransTable[state][theEvent] != null;
         }
 
         public void UserConnectDeviceEvent(string deviceToConnect)

@@ -1,0 +1,117 @@
+using System.IO;
+using System.Windows.Forms;
+using SinkConfigTool;
+using Xunit;
+using States = SinkConfigTool.ToolFiniteStateMachine.States;
+
+namespace SinkConfigTool.Tests
+{
+    [Collection("window")]
+    public class DeviceConnectionTests
+    {
+        [Fact]
+        public void StartsOfflineWithOnlyConnectAndLoadingEnabled()
+        {
+            new SampleDevice();
+            using (var window = new TestWindow())
+            {
+                Assert.Equal(States.Offline_No_Config, window.StateMachine.State);
+                Assert.True(window.Button("Connect").Enabled);
+                Assert.True(window.Button("Load Config Set").Enabled);
+                Assert.True(window.Button("Load Build Folder").Enabled);
+                foreach (string disabled in new[] { "Disconnect", "Toggle Mode", "Read from Device", "Write to Device", "Save Config Set", "Export to Config Modules" })
+                    Assert.False(window.Button(disabled).Enabled, disabled);
+            }
+        }
+
+        [Fact]
+        public void ConnectingUploadsParsesAndCachesTheDefinitions()
+        {
+            new SampleDevice();
+            using (var window = new TestWindow())
+            {
+                Assert.Equal(new[] { SampleDevice.SHORT_NAME }, window.refreshDeviceList());
+                window.ConnectSample();
+
+                Assert.Equal(new[] { "General", "Debug", "Tones", "Events", "Audio Prompts", "AoV Data" },
+                             System.Linq.Enumerable.ToArray(window.ConfigSet.getNodeData().Keys));
+                Assert.Equal("Product \"QCC3024\", app build \"1234\"", window.DeviceStatus);
+                Assert.Single(Directory.GetFiles(Application.UserAppDataPath, window.ConfigSet.getHash() + ".cxml"));
+                Assert.True(window.Button("Toggle Mode").Enabled);
+                Assert.False(window.Button("Read from Device").Enabled);
+                Assert.Empty(window.Reports);
+            }
+        }
+
+        [Fact]
+        public void ConnectingAgainUsesTheCachedDefinitions()
+        {
+            new SampleDevice();
+            string cached;
+            using (var first = new TestWindow())
+            {
+                first.ConnectSample();
+                first.disconnect();
+                cached = Path.Combine(Application.UserAppDataPath, first.ConfigSet.getHash() + ".cxml");
+            }
+            var stamp = new System.DateTime(2020, 1, 1);
+            File.SetLastWriteTime(cached, stamp);
+
+            using (var second = new TestWindow())
+            {
+                second.ConnectSample();
+                Assert.Equal(stamp, File.GetLastWriteTime(cached));
+                Assert.Empty(second.Reports);
+            }
+        }
+
+        [Fact]
+        public void TogglingSwitchesBetweenNormalAndConfigurableMode()
+        {
+            new SampleDevice();
+            using (var window = new TestWindow())
+            {
+                window.ConnectSample();
+                window.toggleMode();
+                window.WaitForState(States.Online_Configurable_No_Config);
+                Assert.True(window.Button("Read from Device").Enabled);
+                window.toggleMode();
+                window.WaitForState(States.Online_Normal_No_Config);
+                Assert.Empty(window.Reports);
+            }
+        }
+
+        [Fact]
+        public void DisconnectingGoesOfflineAndListsTheDeviceAgain()
+        {
+            new SampleDevice();
+            using (var window = new TestWindow())
+            {
+                window.ConnectSample();
+                window.disconnect();
+                window.WaitUntil(() => window.DeviceStatus == "No device");
+                Assert.Equal(States.Offline_No_Config, window.StateMachine.State);
+                Assert.Equal(new[] { SampleDevice.SHORT_NAME }, window.refreshDeviceList());
+            }
+        }
+
+        [Fact]
+        public void ADeviceErrorIsReportedAndDisconnects()
+        {
+            var device = new SampleDevice();
+            File.WriteAllLines(Path.Combine(device.Folder, "blocks.txt"),
+                               System.Linq.Enumerable.Where(File.ReadAllLines(Path.Combine(device.Folder, "blocks.txt")), line => !line.StartsWith("59")));
+            using (var window = new TestWindow())
+            {
+                window.ConnectSample();
+                window.toggleMode();
+                window.WaitForState(States.Online_Configurable_No_Config);
+
+                Assert.False(window.readDevice());
+                window.WaitUntil(() => window.DeviceStatus == "No device");
+                Assert.Equal(States.Offline_No_Config, window.StateMachine.State);
+                Assert.Contains("Device Error: Unknown config block: 59", window.Reports);
+            }
+        }
+    }
+}
