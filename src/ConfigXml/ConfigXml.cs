@@ -907,10 +907,10 @@ namespace ConfigXml
 					CfgItm_EnumDisabler temp = new CfgItm_EnumDisabler(cfgItemId, eTypeId.EnumDisabler, LUT, DisableCol, attrib);
 					if (strValue != null)
 					{
-						// The value is applied both as the initial value and as the current
-						// setting.
-						temp.Initialise(Convert.ToUInt16(value));
+						// The value is applied both as the current setting, which selects its
+						// symbol, and as the initial value.
 						temp.setValue(Convert.ToUInt16(value));
+						temp.Initialise(Convert.ToUInt16(value));
 					}
 					newItem = temp;
 				}

@@ -390,7 +390,7 @@ namespace SinkConfigTool
                                 // is written as 2.
                                 val32 = System.Convert.ToUInt32(val32 / dcAttr.multiplier);
                             }
-                            this.xmlWriter.WriteAttributeString("value", string.Format("{0}", val32));
+                            this.xmlWriter.WriteAttributeString("value", string.Format("0x{0:X8}", val32));
                             break;
 
                         case eTypeId.Int16:
@@ -486,10 +486,8 @@ namespace SinkConfigTool
             {
                 CfgItm_Gen<short> cfgItemGS16 = (CfgItm_Gen<short>)cfgItem;
                 short valGS16 = cfgItemGS16.getValue();
-                // Int16 is the reverse of other types: value is signed decimal after dividing by
-                // the multiplier, while displayValue holds the 16 bit two's complement hex, e.g.
-                // -2 gives 0xFFFE.
-                valGS16 = (short)(valGS16 / attr.multiplier);
+                // Int16 is the reverse of other types: value is signed decimal, while
+                // displayValue holds the 16 bit two's complement hex, e.g. -2 gives 0xFFFE.
                 this.xmlWriter.WriteAttributeString("value", string.Format("{0}", valGS16));
                 ushort hex = (ushort)(valGS16 & 0xFFFF);
                 this.xmlWriter.WriteAttributeString("displayValue", string.Format("0x{0:X4}", hex));
@@ -512,8 +510,6 @@ namespace SinkConfigTool
                         val16 = cfgItemU16.getValue();
                     }
                 }
-                // Need to convert to multi-win number.
-                val16 = System.Convert.ToUInt16(val16 / attr.multiplier);
                 this.xmlWriter.WriteAttributeString("value", string.Format("0x{0:X4}", val16));
                 this.xmlWriter.WriteAttributeString("displayValue", cfgItem.getDisplayValue());
                 if (eTypeId.Enum == itemType || eTypeId.EnumDisabler == itemType ||
@@ -606,7 +602,7 @@ namespace SinkConfigTool
                     // A prefix of zero is taken as no prefix and is not written.
                     if (pattern.Value != 0)
                     {
-                        this.xmlWriter.WriteAttributeString("prefix", string.Format("{0}", pattern.Value));
+                        this.xmlWriter.WriteAttributeString("prefix", string.Format("0x{0:X2}", pattern.Value));
                     }
                     this.xmlWriter.WriteEndElement();
                 }

@@ -100,7 +100,7 @@ namespace SinkConfigTool.Tests
         {
             var device = new SampleDevice();
             File.WriteAllLines(Path.Combine(device.Folder, "blocks.txt"),
-                               System.Linq.Enumerable.Where(File.ReadAllLines(Path.Combine(device.Folder, "blocks.txt")), line => !line.StartsWith("59")));
+                               System.Linq.Enumerable.Where(File.ReadAllLines(Path.Combine(device.Folder, "blocks.txt")), line => !line.StartsWith("60")));
             using (var window = new TestWindow())
             {
                 window.ConnectSample();
@@ -110,7 +110,7 @@ namespace SinkConfigTool.Tests
                 Assert.False(window.readDevice());
                 window.WaitUntil(() => window.DeviceStatus == "No device");
                 Assert.Equal(States.Offline_No_Config, window.StateMachine.State);
-                Assert.Contains("Device Error: Unknown config block: 59", window.Reports);
+                Assert.Contains("Device Error: Unknown config block: 60", window.Reports);
             }
         }
     }
