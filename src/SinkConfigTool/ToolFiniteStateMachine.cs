@@ -456,12 +456,14 @@ namespace SinkConfigTool
                     /// The currently loaded configSet does not match the hash of the connected device.
                     /// Issue a warning and ask the user how to proceed: Load device's built-in configset, or keep the configset the user has loaded.
                     dm.closeDevice();
+                    configSet = null; /// Forget about the current configSet & dump instance.
+                    // If the user declines, the state stays unchanged and nothing is opened.
+                    // Set before reopening, so that the upload's DeviceConnected finds the
+                    // Going_Online row.
+                    State = States.Going_Online_No_Config;
                     // Reopened after closing so the device uploads its built-in set, which
                     // transDeviceConnected_NoConfig then imports.
                     dm.openDevice(devStr);
-                    configSet = null; /// Forget about the current configSet & dump instance.
-                    // If the user declines, the state stays unchanged and nothing is opened.
-                    State = States.Going_Online_No_Config;
                 }
             } else
             {

@@ -107,6 +107,16 @@ namespace SinkConfigTool.Tests
             }
         }
 
+        /// <summary>
+        /// Selects a config group in the browser's tree, as a click does.
+        /// </summary>
+        public void Select(string group)
+        {
+            TreeView tree = Browser.Controls.OfType<TreeView>().Single();
+            tree.SelectedNode = tree.Nodes.Find(group, true).Single();
+            Application.DoEvents();
+        }
+
         public T Find<T>(string name) where T : Control
         {
             return Controls.Find(name, true).OfType<T>().Single();
