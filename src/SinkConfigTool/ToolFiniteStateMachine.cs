@@ -610,10 +610,10 @@ namespace SinkConfigTool
 
         private object transDeviceModeChangeStarting(object noParam)
         {
-            // The state is set after the toggle call, so an error raised synchronously inside it
-            // is handled in the state that was active before the toggle.
-            dm.toggleDeviceMode();
+            // The state is set before the toggle call, so that the mode change that the toggle
+            // thread reports finds the Online_Mode_Changing row.
             State = States.Online_Mode_Changing;
+            dm.toggleDeviceMode();
             return null;
         }
 
