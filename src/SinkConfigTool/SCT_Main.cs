@@ -29,7 +29,8 @@ namespace SinkConfigTool
         private IConfigSet configSet;
 
         private SplitContainer splitContainer;
-        private ToolStrip toolStrip;
+        private ToolStrip deviceStrip;
+        private ToolStrip fileStrip;
         private ToolStripComboBox deviceList;
         private ToolStripButton connectButton;
         private ToolStripButton disconnectButton;
@@ -474,12 +475,12 @@ namespace SinkConfigTool
             return InvokeRequired ? Invoke(query) : query();
         }
 
-        private ToolStripButton addButton(string text, EventHandler onClick)
+        private ToolStripButton addButton(ToolStrip strip, string text, EventHandler onClick)
         {
             ToolStripButton button = new ToolStripButton(text);
             button.DisplayStyle = ToolStripItemDisplayStyle.Text;
             button.Click += onClick;
-            toolStrip.Items.Add(button);
+            strip.Items.Add(button);
             return button;
         }
 
@@ -494,30 +495,31 @@ namespace SinkConfigTool
             browser = new ConfigSetBrowserPanel(new SCT_NodeDict(), userOptions, new LeafPaneAbstractor(splitContainer.Panel2), fsm);
             splitContainer.Panel1.Controls.Add(browser);
 
-            toolStrip = new ToolStrip();
-            toolStrip.Items.Add(new ToolStripLabel("Device:"));
+            deviceStrip = new ToolStrip();
+            deviceStrip.Items.Add(new ToolStripLabel("Device:"));
             deviceList = new ToolStripComboBox();
             deviceList.DropDownStyle = ComboBoxStyle.DropDownList;
             deviceList.AutoSize = false;
-            deviceList.Width = 200;
+            deviceList.Width = 250;
             deviceList.DropDown += (sender, e) => refreshDeviceList();
             deviceList.SelectedIndexChanged += (sender, e) => updateToolStrip();
-            toolStrip.Items.Add(deviceList);
-            connectButton = addButton("Connect", (sender, e) => connect(deviceList.SelectedItem as string));
-            disconnectButton = addButton("Disconnect", (sender, e) => disconnect());
-            toggleModeButton = addButton("Toggle Mode", (sender, e) => toggleMode());
-            toolStrip.Items.Add(new ToolStripSeparator());
-            readButton = addButton("Read from Device", (sender, e) => readDevice());
-            writeButton = addButton("Write to Device", (sender, e) => writeDevice());
-            toolStrip.Items.Add(new ToolStripSeparator());
-            loadButton = addButton("Load Config Set", loadButton_Click);
-            saveButton = addButton("Save Config Set", saveButton_Click);
-            buildFolderButton = addButton("Load Build Folder", buildFolderButton_Click);
-            exportButton = addButton("Export to Config Modules", (sender, e) => exportToConfigModules(null));
-            toolStrip.Items.Add(new ToolStripSeparator());
-            trackChangesButton = addButton("Track Changes", (sender, e) => toggleTrackChanges());
+            deviceStrip.Items.Add(deviceList);
+            connectButton = addButton(deviceStrip, "Connect", (sender, e) => connect(deviceList.SelectedItem as string));
+            disconnectButton = addButton(deviceStrip, "Disconnect", (sender, e) => disconnect());
+            toggleModeButton = addButton(deviceStrip, "Toggle Mode", (sender, e) => toggleMode());
+            deviceStrip.Items.Add(new ToolStripSeparator());
+            readButton = addButton(deviceStrip, "Read from Device", (sender, e) => readDevice());
+            writeButton = addButton(deviceStrip, "Write to Device", (sender, e) => writeDevice());
+
+            fileStrip = new ToolStrip();
+            loadButton = addButton(fileStrip, "Load Config Set", loadButton_Click);
+            saveButton = addButton(fileStrip, "Save Config Set", saveButton_Click);
+            buildFolderButton = addButton(fileStrip, "Load Build Folder", buildFolderButton_Click);
+            exportButton = addButton(fileStrip, "Export to Config Modules", (sender, e) => exportToConfigModules(null));
+            fileStrip.Items.Add(new ToolStripSeparator());
+            trackChangesButton = addButton(fileStrip, "Track Changes", (sender, e) => toggleTrackChanges());
             trackChangesButton.Checked = userOptions.IsTrackEnabled();
-            showHelpButton = addButton("Show Help", (sender, e) => toggleHelp());
+            showHelpButton = addButton(fileStrip, "Show Help", (sender, e) => toggleHelp());
             showHelpButton.Checked = userOptions.IsHelpEnabled();
 
             statusStrip = new StatusStrip();
@@ -533,7 +535,8 @@ namespace SinkConfigTool
             statusStrip.Items.Add(statusLabel);
 
             Controls.Add(splitContainer);
-            Controls.Add(toolStrip);
+            Controls.Add(fileStrip);
+            Controls.Add(deviceStrip);
             Controls.Add(statusStrip);
             splitContainer.SplitterDistance = 320;
         }
