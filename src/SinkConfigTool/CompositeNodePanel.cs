@@ -151,7 +151,6 @@ namespace SinkConfigTool
 
                 DataGridViewTextBoxColumn gridCol = new DataGridViewTextBoxColumn();
                 gridCol.SortMode = DataGridViewColumnSortMode.NotSortable;
-                gridCol.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
                 DataGridViewCellStyle cellStyle = gridCol.DefaultCellStyle;
                 cellStyle.WrapMode = DataGridViewTriState.True;
                 gridCol.DefaultCellStyle = cellStyle;
@@ -163,6 +162,7 @@ namespace SinkConfigTool
                 // Inserted ahead of the last two grid columns, which keeps those trailing columns
                 // at the end of the grid.
                 event_Map.Columns.Insert(event_Map.Columns.Count - 2, gridCol);
+                gridCol.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
             }
         }
 

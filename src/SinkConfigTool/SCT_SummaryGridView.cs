@@ -631,7 +631,7 @@ namespace SinkConfigTool
         private void SGV_NewUserRow_RefreshView(object sender, DataGridViewRowEventArgs e)
         {
             RefreshView();
-            SplitContainer ancestor = this.Parent.Parent as SplitContainer;
+            SplitContainer ancestor = this.Parent?.Parent as SplitContainer;
             if (ancestor != null)
                 ancestor.Validate();
         }
