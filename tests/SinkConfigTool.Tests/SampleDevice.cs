@@ -11,7 +11,7 @@ namespace SinkConfigTool.Tests
 {
     /// <summary>
     /// A fresh copy of the sample device under stubs/devices, made the only device the stand-in
-    /// library sees, with the definitions cache emptied.
+    /// library sees, with the definitions cache emptied and the stand-in tools on PATH.
     /// </summary>
     public class SampleDevice
     {
@@ -26,6 +26,9 @@ namespace SinkConfigTool.Tests
             foreach (string file in Directory.GetFiles(Path.Combine(RepoPath("stubs", "devices"), "headset")))
                 File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
             Environment.SetEnvironmentVariable("AHI_STUB_DEVICES", root);
+            string tools = RepoPath("stubs", "bin");
+            if (!Environment.GetEnvironmentVariable("PATH").StartsWith(tools))
+                Environment.SetEnvironmentVariable("PATH", tools + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             foreach (string cached in Directory.GetFiles(Application.UserAppDataPath, "*.cxml"))
                 File.Delete(cached);
         }
