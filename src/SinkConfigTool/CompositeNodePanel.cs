@@ -162,7 +162,6 @@ namespace SinkConfigTool
                 // Inserted ahead of the last two grid columns, which keeps those trailing columns
                 // at the end of the grid.
                 event_Map.Columns.Insert(event_Map.Columns.Count - 2, gridCol);
-                gridCol.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
             }
         }
 
