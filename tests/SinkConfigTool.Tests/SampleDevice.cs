@@ -122,7 +122,18 @@ namespace SinkConfigTool.Tests
 
         public T Find<T>(string name) where T : Control
         {
-            return Controls.Find(name, true).OfType<T>().Single();
+            return All<T>(this).Single(control => control.Name == name);
+        }
+
+        public static IEnumerable<T> All<T>(Control parent) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T)
+                    yield return (T)child;
+                foreach (T grandchild in All<T>(child))
+                    yield return grandchild;
+            }
         }
 
         public ToolStripItem Button(string text)

@@ -104,8 +104,8 @@ namespace SinkConfigTool.Tests
             {
                 window.ConnectSample(configurable: true);
                 window.Select("Audio Prompts");
-                VoicePromptsPanel panel = window.Controls.Find("VoicePromptsPanel", true).OfType<VoicePromptsPanel>().Single();
-                NumericUpDown spinner = panel.Controls.Find("Number of Audio Prompt Sets", true).OfType<NumericUpDown>().Single();
+                VoicePromptsPanel panel = TestWindow.All<VoicePromptsPanel>(window).Single();
+                NumericUpDown spinner = TestWindow.All<NumericUpDown>(panel).Single(control => control.Name == "Number of Audio Prompt Sets");
                 Func<string[]> promptColumns = () => panel.event_Map.Columns.Cast<DataGridViewColumn>()
                     .Select(c => c.HeaderText).Where(h => h.StartsWith("Audio Prompt Set")).ToArray();
                 Assert.Equal(new[] { "Audio Prompt Set 1" }, promptColumns());
