@@ -96,6 +96,37 @@ namespace SinkConfigTool.Tests
         }
 
         [Fact]
+        public void AlikeDevicesAreListedWithTheirSerialNumbers()
+        {
+            var device = new SampleDevice();
+            string twin = Path.Combine(Path.GetDirectoryName(device.Folder), "twin");
+            Directory.CreateDirectory(twin);
+            foreach (string file in Directory.GetFiles(device.Folder))
+                File.Copy(file, Path.Combine(twin, Path.GetFileName(file)));
+            File.WriteAllText(Path.Combine(twin, "device.txt"), File.ReadAllText(Path.Combine(twin, "device.txt")).Replace("\"0001\"", "\"0002\""));
+            using (var window = new TestWindow())
+            {
+                Assert.Equal(new[] { SampleDevice.SHORT_NAME + " 0001 Maker", SampleDevice.SHORT_NAME + " 0002 Maker" },
+                             System.Linq.Enumerable.OrderBy(window.refreshDeviceList(), name => name));
+            }
+        }
+
+        [Fact]
+        public void ADeviceWithABadProductIdIsNotConnected()
+        {
+            var device = new SampleDevice();
+            string info = Path.Combine(device.Folder, "device.txt");
+            File.WriteAllText(info, File.ReadAllText(info).Replace("0x30245143", "0x3A245143"));
+            using (var window = new TestWindow())
+            {
+                window.connect(window.refreshDeviceList()[0]);
+                window.WaitUntil(() => window.Reports.Count == 1);
+                Assert.StartsWith("Device Error: Failed to open the device.", window.Reports[0]);
+                window.WaitForState(States.Offline_No_Config);
+            }
+        }
+
+        [Fact]
         public void ADeviceErrorIsReportedAndDisconnects()
         {
             var device = new SampleDevice();
