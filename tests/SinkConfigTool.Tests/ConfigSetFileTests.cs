@@ -28,6 +28,20 @@ namespace SinkConfigTool.Tests
             return dump;
         }
 
+        /// <summary>
+        /// Saves the sample device's set, replaces a text in the dump, and leaves a fresh sample
+        /// device attached.
+        /// </summary>
+        private static string editedSampleDump(string text, string replacement)
+        {
+            Dictionary<string, string> values;
+            SCT_PackedBin packed;
+            string dump = saveSampleDump(out values, out packed);
+            File.WriteAllText(dump, File.ReadAllText(dump).Replace(text, replacement));
+            new SampleDevice();
+            return dump;
+        }
+
         private static Dictionary<string, string> displayValues(SCT_NodeDict nodes)
         {
             var values = new Dictionary<string, string>();
@@ -76,12 +90,7 @@ namespace SinkConfigTool.Tests
         [Fact]
         public void LoadingOnlineMergesTheFileIntoTheDevicesSet()
         {
-            Dictionary<string, string> values;
-            SCT_PackedBin packed;
-            string dump = saveSampleDump(out values, out packed);
-            File.WriteAllText(dump, File.ReadAllText(dump).Replace("value=\"Sink01\"", "value=\"Merged\""));
-
-            new SampleDevice();
+            string dump = editedSampleDump("value=\"Sink01\"", "value=\"Merged\"");
             using (var window = new TestWindow())
             {
                 window.ConnectSample();
@@ -96,12 +105,7 @@ namespace SinkConfigTool.Tests
         [Fact]
         public void AnIncompatibleFileLoadedOnlineIsTakenOnlyIfTheUserAgrees()
         {
-            Dictionary<string, string> values;
-            SCT_PackedBin packed;
-            string dump = saveSampleDump(out values, out packed);
-            File.WriteAllText(dump, File.ReadAllText(dump).Replace("SwVariant=\"headset\"", "SwVariant=\"speaker\""));
-
-            new SampleDevice();
+            string dump = editedSampleDump("SwVariant=\"headset\"", "SwVariant=\"speaker\"");
             using (var window = new TestWindow())
             {
                 window.ConnectSample();
