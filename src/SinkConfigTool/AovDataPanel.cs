@@ -172,6 +172,7 @@ namespace SinkConfigTool
             
             // Find app file system root directory
             string outputFolder = SCT_FileManager.getImageDirPath(FIND_APP_FS_FOLDER_DIALOG_DESC);
+            if (outputFolder == null) return;
 
             // create phrase sub-folder
             outputFolder += "\\aov";
