@@ -508,8 +508,8 @@ namespace SinkConfigTool
             // switch to the device's set.
             if (configSet.isCompatibleTo(deviceConfigSet))
             {
-                observer.indicateCompatibleDeviceConnected(dm.getConnectedDeviceInfo());
                 State = States.Online_Normal_Config;
+                observer.indicateCompatibleDeviceConnected(dm.getConnectedDeviceInfo());
             }
             else if (mainForm.queryUserConfirmDeviceConnect())
             {
@@ -521,11 +521,15 @@ namespace SinkConfigTool
                 ConfigSet.isChanged = false;
                 ConfigSet.isValid = false; // We don't know the cfg data yet.
 
-                observer.indicateConfigSetUploaded(configSet, dm.getConnectedDeviceInfo());
-
                 // With the device's set adopted but not yet read, the machine counts as having no
                 // config values.
                 State = States.Online_Normal_No_Config;
+                observer.indicateConfigSetUploaded(configSet, dm.getConnectedDeviceInfo());
+            }
+            else
+            {
+                // Declined: the loaded set stays, offline.
+                transDisconnectDevice_Config(null);
             }
 
             return null;

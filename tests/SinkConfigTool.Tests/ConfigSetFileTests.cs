@@ -124,6 +124,46 @@ namespace SinkConfigTool.Tests
         }
 
         [Fact]
+        public void ConnectingWithALoadedFileComparesTheDevicesDefinitions()
+        {
+            Dictionary<string, string> values;
+            SCT_PackedBin packed;
+            string dump = saveSampleDump(out values, out packed);
+            var device = new SampleDevice();
+            string other = Path.Combine(Path.GetDirectoryName(device.Folder), "other");
+            Directory.CreateDirectory(other);
+            File.WriteAllText(Path.Combine(other, "device.txt"), File.ReadAllText(Path.Combine(device.Folder, "device.txt")).Replace("\"0001\"", "\"0002\""));
+            File.WriteAllText(Path.Combine(other, "config_set.xml"), device.Xml.Replace("Hash=\"5A1C0D7E\"", "Hash=\"5A1C0D7F\""));
+            File.Copy(Path.Combine(device.Folder, "blocks.txt"), Path.Combine(other, "blocks.txt"));
+            using (var window = new TestWindow())
+            {
+                window.loadConfigSetDump(dump);
+                window.WaitForState(States.Offline_Config);
+                IConfigSet loaded = window.ConfigSet;
+                string[] names = window.refreshDeviceList().OrderBy(name => name).ToArray();
+
+                window.connect(names[0]);
+                window.WaitUntil(() => window.Status.StartsWith("Connected a device compatible"));
+                Assert.Equal(States.Online_Normal_Config, window.StateMachine.State);
+                Assert.True(window.Button("Disconnect").Enabled);
+                window.disconnect();
+
+                window.Answer = false;
+                window.connect(names[1]);
+                window.WaitUntil(() => window.Status == "The device is disconnected.");
+                Assert.Single(window.Questions);
+                Assert.Equal(States.Offline_Config, window.StateMachine.State);
+                Assert.Same(loaded, window.ConfigSet);
+                Assert.Equal(values, displayValues(window.ConfigSet.getNodeData()));
+
+                window.Answer = true;
+                window.connect(names[1]);
+                window.WaitUntil(() => window.ConfigSet != loaded && window.StateMachine.State == States.Online_Normal_No_Config);
+                Assert.Empty(window.Reports);
+            }
+        }
+
+        [Fact]
         public void AFileThatFailsToLoadOrSaveIsReported()
         {
             new SampleDevice();
