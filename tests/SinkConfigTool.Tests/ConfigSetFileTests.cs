@@ -130,11 +130,7 @@ namespace SinkConfigTool.Tests
             SCT_PackedBin packed;
             string dump = saveSampleDump(out values, out packed);
             var device = new SampleDevice();
-            string other = Path.Combine(Path.GetDirectoryName(device.Folder), "other");
-            Directory.CreateDirectory(other);
-            File.WriteAllText(Path.Combine(other, "device.txt"), File.ReadAllText(Path.Combine(device.Folder, "device.txt")).Replace("\"0001\"", "\"0002\""));
-            File.WriteAllText(Path.Combine(other, "config_set.xml"), device.Xml.Replace("Hash=\"5A1C0D7E\"", "Hash=\"5A1C0D7F\""));
-            File.Copy(Path.Combine(device.Folder, "blocks.txt"), Path.Combine(other, "blocks.txt"));
+            device.AddAlike("other", device.Xml.Replace("Hash=\"5A1C0D7E\"", "Hash=\"5A1C0D7F\""));
             using (var window = new TestWindow())
             {
                 window.loadConfigSetDump(dump);

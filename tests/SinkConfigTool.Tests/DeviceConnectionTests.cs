@@ -99,11 +99,7 @@ namespace SinkConfigTool.Tests
         public void AlikeDevicesAreListedWithTheirSerialNumbers()
         {
             var device = new SampleDevice();
-            string twin = Path.Combine(Path.GetDirectoryName(device.Folder), "twin");
-            Directory.CreateDirectory(twin);
-            foreach (string file in Directory.GetFiles(device.Folder))
-                File.Copy(file, Path.Combine(twin, Path.GetFileName(file)));
-            File.WriteAllText(Path.Combine(twin, "device.txt"), File.ReadAllText(Path.Combine(twin, "device.txt")).Replace("\"0001\"", "\"0002\""));
+            device.AddAlike("twin", device.Xml);
             using (var window = new TestWindow())
             {
                 Assert.Equal(new[] { SampleDevice.SHORT_NAME + " 0001 Maker", SampleDevice.SHORT_NAME + " 0002 Maker" },

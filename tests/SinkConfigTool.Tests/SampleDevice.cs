@@ -38,6 +38,19 @@ namespace SinkConfigTool.Tests
             get { return File.ReadAllText(Path.Combine(Folder, "config_set.xml")); }
         }
 
+        /// <summary>
+        /// Attaches a second device beside this one, alike but for its serial number 0002 and the
+        /// definitions it holds.
+        /// </summary>
+        public void AddAlike(string name, string xml)
+        {
+            string alike = Path.Combine(Path.GetDirectoryName(Folder), name);
+            Directory.CreateDirectory(alike);
+            File.WriteAllText(Path.Combine(alike, "device.txt"), File.ReadAllText(Path.Combine(Folder, "device.txt")).Replace("\"0001\"", "\"0002\""));
+            File.WriteAllText(Path.Combine(alike, "config_set.xml"), xml);
+            File.Copy(Path.Combine(Folder, "blocks.txt"), Path.Combine(alike, "blocks.txt"));
+        }
+
         public static string RepoPath(params string[] parts)
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
