@@ -275,8 +275,7 @@ namespace SinkConfigTool
             if (selectedDeviceId.Equals(device.getId()))
                 return;
 
-            // The event is set again only when the open thread succeeds. On any failure path it
-            // stays reset, and waitForDeviceToBeOpened blocks.
+            // The open thread sets the event again when it ends, whether or not it succeeded.
             deviceOpening.Reset();
             
             // Device needs to be opened in a thread: 
@@ -551,6 +550,7 @@ namespace SinkConfigTool
                 catch (Exception e)
                 {
                     handleError(DEVICE_FAILED_TO_CLOSE + e.Message);
+                    deviceOpening.Set();
                     return;
                 }
 
@@ -563,6 +563,7 @@ namespace SinkConfigTool
                 catch (Exception e)
                 {
                     handleError(DEVICE_FAILED_TO_OPEN + e.Message);
+                    deviceOpening.Set();
                     return;
                 }
 
@@ -580,7 +581,7 @@ namespace SinkConfigTool
                         {
                             processCompressedXML(xmlData);
                         }
-                        catch (InconsistentConfigSetHashException e)
+                        catch (Exception e)
                         {
                             handleError(e.Message);
 
@@ -599,6 +600,7 @@ namespace SinkConfigTool
                     catch (Exception e)
                     {
                         handleError(DEVICE_FAILED_TO_START_UPLOAD + e.Message);
+                        deviceOpening.Set();
                         return;
                     }
                 }

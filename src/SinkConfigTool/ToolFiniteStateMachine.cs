@@ -162,7 +162,7 @@ namespace SinkConfigTool
                         {Events.DeviceModeToggle,           null},
                         {Events.ReadDevice,                 null},
                         {Events.WriteDevice,                null},
-                        {Events.DeviceError,                null},
+                        {Events.DeviceError,                transDeviceError},
                         {Events.DeviceModeChanged,          null},
                         {Events.ExportConfigSet,            transExportToConfigModuleDefs}
                     }
@@ -457,13 +457,18 @@ namespace SinkConfigTool
                     /// Issue a warning and ask the user how to proceed: Load device's built-in configset, or keep the configset the user has loaded.
                     dm.closeDevice();
                     configSet = null; /// Forget about the current configSet & dump instance.
-                    // If the user declines, the state stays unchanged and nothing is opened.
                     // Set before reopening, so that the upload's DeviceConnected finds the
                     // Going_Online row.
                     State = States.Going_Online_No_Config;
                     // Reopened after closing so the device uploads its built-in set, which
                     // transDeviceConnected_NoConfig then imports.
                     dm.openDevice(devStr);
+                }
+                else
+                {
+                    // Declined: the state stays unchanged, and the device opened for its hash is
+                    // closed again.
+                    dm.closeDevice();
                 }
             } else
             {
@@ -743,7 +748,12 @@ namespace SinkConfigTool
             /// The Export module doesn't like to work with implicit information unavailable to it.
             /// (Such as the hw and sw-builds of our current SCT representation.)
             /// So we supply it with an explicit dump file instead.
-            createConfigSetDumpFile(configSetDumpTempFile);
+            Exception dumpError = createConfigSetDumpFile(configSetDumpTempFile) as Exception;
+            if (dumpError != null)
+            {
+                exportCompletedCallback(new ExportStatus(ExportResult.Failed_Error_Occurred, dumpError.Message));
+                return null;
+            }
 
             indicateExportStartingCb startCb = new indicateExportStartingCb(observer.indicateConfigSetExportStarting);
             indicateExportOutcomeCb outcomeCb = new indicateExportOutcomeCb(exportCompletedCallback);

@@ -92,12 +92,25 @@ namespace SinkConfigTool.Tests
                 window.loadBuildFolder(writeBuildFolder(device, device.Xml + "<!-- another build -->\n"));
                 window.WaitForState(States.Offline_Config);
                 IConfigSet loaded = window.ConfigSet;
+                string name = window.refreshDeviceList()[0];
 
-                window.connect(window.refreshDeviceList()[0]);
+                // Unplugged after it was listed: asking it for its hash fails, and that is reported.
+                string unplugged = Path.GetDirectoryName(device.Folder) + "-unplugged";
+                Directory.Move(device.Folder, unplugged);
+                window.Answer = false;
+                window.connect(name);
+                window.WaitUntil(() => window.Reports.Count == 1);
+                Assert.StartsWith("Device Error: Failed to open the device.", window.Reports[0]);
+                Assert.Equal(States.Offline_Config, window.StateMachine.State);
+                Assert.Same(loaded, window.ConfigSet);
+                Directory.Move(unplugged, device.Folder);
+
+                window.Answer = true;
+                window.connect(window.refreshDeviceList().Single());
                 window.WaitUntil(() => window.ConfigSet != loaded && window.StateMachine.State == States.Online_Normal_No_Config);
-                Assert.Contains("differ from the loaded Configuration Set", window.Questions.Single());
+                Assert.Contains("differ from the loaded Configuration Set", window.Questions.Last());
                 Assert.NotEqual(loaded.getHash(), window.ConfigSet.getHash());
-                Assert.Empty(window.Reports);
+                Assert.Single(window.Reports);
             }
         }
     }

@@ -62,6 +62,17 @@ namespace SinkConfigTool.Tests
                 second.ConnectSample();
                 Assert.Equal(stamp, File.GetLastWriteTime(cached));
                 Assert.Empty(second.Reports);
+                second.disconnect();
+            }
+
+            // A damaged cache entry is reported, and the device is not connected.
+            File.WriteAllText(cached, "not gzip");
+            using (var third = new TestWindow())
+            {
+                third.connect(third.refreshDeviceList()[0]);
+                third.WaitUntil(() => third.Reports.Count == 1);
+                Assert.StartsWith("Device Error: ", third.Reports[0]);
+                third.WaitForState(States.Offline_No_Config);
             }
         }
 
