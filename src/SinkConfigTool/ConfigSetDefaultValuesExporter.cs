@@ -163,8 +163,7 @@ namespace SinkConfigTool
             // Direct process launch is required for redirection; the tool is found through the
             // working directory or PATH.
             startInfo.UseShellExecute = false;
-            // Standard error is redirected but never read; a large stderr output could fill the
-            // pipe and block WaitForExit.
+            // Standard error is redirected and read to its end before waiting for the exit.
             startInfo.RedirectStandardError = true;
 
             startInfo.FileName = "config_import.exe";
@@ -193,10 +192,14 @@ namespace SinkConfigTool
         }
         private int startProcess(ProcessStartInfo startInfo)
         {
-            var childProcess = Process.Start(startInfo);
-            // Blocks the worker thread until the tool finishes.
-            childProcess.WaitForExit();
-            return childProcess.ExitCode;
+            using (var childProcess = Process.Start(startInfo))
+            {
+                // Reading stderr first keeps a full pipe from blocking the tool.
+                childProcess.StandardError.ReadToEnd();
+                // Blocks the worker thread until the tool finishes.
+                childProcess.WaitForExit();
+                return childProcess.ExitCode;
+            }
         }
     }
 }

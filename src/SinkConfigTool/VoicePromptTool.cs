@@ -60,7 +60,8 @@ namespace SinkConfigTool
             {
                 // Overwrites any existing file. Only UnauthorizedAccessException is caught; other
                 // IO exceptions reach the caller.
-                System.IO.TextWriter tw = System.IO.File.CreateText(voicePromptToolConfigFilePath);
+                // Disposed even when a write fails, so the file is not left open.
+                using (System.IO.TextWriter tw = System.IO.File.CreateText(voicePromptToolConfigFilePath))
                 if (tw != null)
                 {
                     foreach (KeyValuePair<string, ushort> dict in voicePromptToolDict)
@@ -91,8 +92,7 @@ namespace SinkConfigTool
 
             startInfo.FileName = "voice_prompt_tool.exe";
 
-            // Arguments is appended to, so a second run on the same instance repeats -i and -c.
-            startInfo.Arguments += " -i " + "\"" + promptOutputDirectory + "\"";        
+            startInfo.Arguments = " -i " + "\"" + promptOutputDirectory + "\"";        
             startInfo.Arguments += " -c " + "\"" + voicePromptToolConfigFilePath + "\"";
         }
 
@@ -102,12 +102,14 @@ namespace SinkConfigTool
 
             try
             {
-                Process p = System.Diagnostics.Process.Start(startInfo);
-                // Stderr is read to the end before WaitForExit; waiting first could deadlock once
-                // the pipe buffer fills.
-                errorMessage = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                n = p.ExitCode;
+                using (Process p = System.Diagnostics.Process.Start(startInfo))
+                {
+                    // Stderr is read to the end before WaitForExit; waiting first could deadlock once
+                    // the pipe buffer fills.
+                    errorMessage = p.StandardError.ReadToEnd();
+                    p.WaitForExit();
+                    n = p.ExitCode;
+                }
             }
             catch (System.Exception e)
             {
