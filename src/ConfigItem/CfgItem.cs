@@ -402,7 +402,9 @@ namespace ConfigItem
                 case eTypeId.AsciiString:
                 {
                     string str = Convert.ToString(currRow[this.Name]);
-                    packedBin.InsertPackedString(str, attribute, pattOffset);
+                    // Padded to the length that import reads, so a shorter string leaves nothing
+                    // of an older one.
+                    packedBin.InsertPackedString(((CfgItm_Str)this).fixedLength, str, attribute, pattOffset);
                 }
                     break;
                 case eTypeId.Bool:
@@ -575,10 +577,9 @@ namespace ConfigItem
                 case eTypeId.Int32:
                 {
                     var itm = (CfgItm_Gen<Int32>)this;
-                    // Only the low 16 bits of the Int32 reach the packed data here. Import, by
-                    // contrast, reads through the multi-word attribute.
-                    uiVal = (UInt16)itm.getValue();
-                    break;
+                    // Written through the multi-word attribute, as import reads it.
+                    packedBin.InsertBits((UInt32)itm.getValue(), (CfgItmAttrMW)attribute);
+                    return;
                 }
                 case eTypeId.AsciiString:
                 {
@@ -1068,12 +1069,14 @@ namespace ConfigItem
         /// </summary>
         public override object Clone()
         {
-            // Selected is not copied here, unlike CfgItm_BitField.Clone, so the clone starts with
-            // an empty selection while keeping CurrVal.
             CfgItm_BitField_Ref retVal = new CfgItm_BitField_Ref();
 
             // clone the base object
             base.Clone((CfgItm_Enum)retVal);
+
+            // handle the specific class member(s)
+            foreach (string txt in this.Selected)
+                retVal.Selected.Add(txt);
 
             return retVal;
         }
@@ -1206,11 +1209,12 @@ namespace ConfigItem
 
         public void setValue(string selectedSymbol)
         {
-            // TryGetValue writes straight into CurrVal, so an unknown symbol sets CurrVal to 0
-            // before the exception is thrown while sel keeps the old symbol. A known symbol
-            // updates CurrVal even when sel is unchanged.
-            if ((TextToValue.TryGetValue(selectedSymbol, out CurrVal)) == false)
+            // An unknown symbol throws and leaves CurrVal as it was. A known symbol updates
+            // CurrVal even when sel is unchanged.
+            UInt16 symbolVal;
+            if ((TextToValue.TryGetValue(selectedSymbol, out symbolVal)) == false)
                 throw new UndefinedSymbolicNameException(ERROR_ENUM_NO_VALUE_FOR_SYMBOL);
+            CurrVal = symbolVal;
 
             if (sel.Equals(selectedSymbol) == false)
             {
@@ -1304,6 +1308,7 @@ namespace ConfigItem
                     cb.Width = strWidth + 10;
                 i++;
             }
+            g.Dispose();
         }
         #endregion
 
@@ -1512,9 +1517,11 @@ namespace ConfigItem
             retVal.LsBitPos = this.LsBitPos;
             retVal.MsSizeInBits = this.MsSizeInBits;
             retVal.LsSizeInBits = this.LsSizeInBits;
-            // range, presentHex, enableTrackBar and sortEnums are not copied, so the clone keeps
-            // the defaults set by the constructor.
             retVal.multiplier = this.multiplier;
+            retVal.presentHex = this.presentHex;
+            retVal.enableTrackBar = this.enableTrackBar;
+            retVal.range.Set(this.range.GetMin(), this.range.GetMax());
+            retVal.sortEnums = this.sortEnums;
 
             return retVal;
         }

@@ -571,8 +571,6 @@ namespace ConfigXml
 		{
 			string[] tokens = tokenise(DELIMITER);
 
-			// When the attribute does not match, LocationData stays as the empty object set in the
-			// constructor and nothing is thrown.
 			if ((tokens.Length == 7)					 	 &&
 				(tokens[0].StartsWith(blockIdStr))       && 
 				(tokens[1].StartsWith(msWordOffset))     && 
@@ -616,6 +614,10 @@ namespace ConfigXml
 				// The result is assigned only after all seven fields parse, so a conversion
 				// failure partway through leaves the earlier LocationData unchanged.
 				LocationData = attribsRead;
+			}
+			else
+			{
+				throw new SinkConfigTool.SCT_Exception("Could not read LocationUlong data attribute of CfgItem.");
 			}
 		}
 		#endregion

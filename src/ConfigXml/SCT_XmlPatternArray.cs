@@ -330,7 +330,7 @@ namespace ConfigXml
                 default:
                     ErrorCollector.Report(ErrorCollector.Severity.DIAGNOSTIC, ErrorCollector.Channel.CONFIG_SET,
                         "Unhandled Config Item type in XMLReader.ClonePatternConfigItem");
-                    break;
+                    return;
             }
             // Columns accept nulls so that new pattern rows can start unpopulated.
             newItem.AllowDBNull = true;
@@ -343,6 +343,9 @@ namespace ConfigXml
         {
             CfgItm_Base newCfgItm = null;
             clonePatternConfigItem(ref copyFromItem, ref newCfgItm);
+            // An unhandled type was reported and gets no column.
+            if (newCfgItm == null)
+                return;
 
             // Config Items all start off with same configBlockId (usually LOCAL_CFG_BLOCK)
             // but in this case we need to override the base configBlockId retrieved from the

@@ -118,9 +118,8 @@ namespace SinkConfigTool
         // Helper functions to be inherited by derived classes
         protected void CheckForDataErrors(DataRow currRow, CfgItm_Base cfgItem)
         {
-            // The value is checked after validateValue, so a value that validation turns into
-            // DBNull stops the export too.
-            if(Convert.IsDBNull(cfgItem.validateValue(currRow[cfgItem.Name])))
+            // An empty cell, and a value that validation turns into DBNull, stop the export.
+            if(Convert.IsDBNull(currRow[cfgItem.Name]) || Convert.IsDBNull(cfgItem.validateValue(currRow[cfgItem.Name])))
             {
                 throw new SCT_Exception("DBNull value encountered during export of '" + cfgItem.Name + "'.");
             }

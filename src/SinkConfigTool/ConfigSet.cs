@@ -57,10 +57,10 @@ namespace SinkConfigTool
         //---
         public Stream getXmlStream()
         {
-            // Encoding.ASCII maps each character to one byte, so xml.Length is also the byte
-            // count; non-ASCII characters become '?' rather than changing the length.
+            // UTF-8, as the text was read, so every character is kept.
             BufferedStream xmlStream = new BufferedStream(new MemoryStream());
-            xmlStream.Write(Encoding.ASCII.GetBytes(xml), 0, xml.Length);
+            byte[] xmlBytes = Encoding.UTF8.GetBytes(xml);
+            xmlStream.Write(xmlBytes, 0, xmlBytes.Length);
             // Rewind so the caller reads from the start of the buffered text.
             xmlStream.Seek(0, SeekOrigin.Begin);
             return xmlStream;

@@ -70,10 +70,14 @@ namespace SinkConfigTool
             // inside group Audio.
             currNode.setNodeAddress( parentAddress + " > " + id);
             parentDict.Add(id, currNode);
+            // A group written as an empty element has no children and no end tag.
+            bool isEmptyGroup = reader.IsEmptyElement;
 
             // Moving past the start element puts the reader on the first child; the loop then
             // repeats while any known child element follows.
             reader.Read(); // Get past start element.
+            if (isEmptyGroup)
+                return;
             do
             {
                 if(reader.IsStartElement("ConfigGroup"))
@@ -526,10 +530,10 @@ namespace SinkConfigTool
 
         public void handleError()
         {
-            xmlWriter.Flush();
             if(xmlWriter != null)
             {
-                xmlWriter.Close();
+                try { xmlWriter.Flush(); }
+                finally { xmlWriter.Close(); }
             }
         }
 

@@ -54,12 +54,10 @@ namespace SinkConfigTool
                 }
                 try
                 {
-                    // SCT_Exception thrown inside the method arrives wrapped in a
-                    // TargetInvocationException, so this catch does not see it and the exception
-                    // goes up to the caller.
                     pair.Value.GetType().GetMethod("Export", new Type[]{typeof(SCT_PackedBin)}).Invoke(pair.Value, new object[] { dataOut });
                 }
-                catch(SCT_Exception)
+                // SCT_Exception thrown inside the method arrives wrapped by the reflection call.
+                catch(System.Reflection.TargetInvocationException e) when (e.InnerException is SCT_Exception)
                 {
                    // Do nothing
                 }

@@ -184,7 +184,12 @@ namespace SinkConfigTool
 			// 127 bytes rounds up to 64 words here, and there is no padding in this overload.
 			UInt16 max_length_bytes = (ushort) 127;
 
-			InsertPackedStringHelper(ToWrite, Loc, max_length_bytes, offset);
+			UInt16 wordsWritten = InsertPackedStringHelper(ToWrite, Loc, max_length_bytes, offset);
+			// An even-length string fills its last word, so a null word after it ends the string.
+			if (ToWrite.Length % 2 == 0 && wordsWritten < (max_length_bytes + 1) / 2)
+			{
+				InsertBits(0, Loc, (ushort) (offset + wordsWritten));
+			}
 		}
         public void InsertPackedString(UInt16 Len, string ToWrite, CfgItmAttr Loc)
         {

@@ -141,7 +141,7 @@ namespace SinkConfigTool
                     String.IsNullOrEmpty(ModStruct.SwVariant)
                    )
                 {
-                    throw new XmlException(ERROR_CFG_SET_ATTR);
+                    throw new SCT_Exception(ERROR_CFG_SET_ATTR);
                 }
 
                 // Steps past the ConfigSet start tag to reach the DefineGroup.

@@ -88,8 +88,9 @@ namespace SinkConfigTool
             wordOffset--; // adjusting from 1-indexing to 0-indexing
 
             // For example, a 20-word block with an offset of 5 (index 4) and a 4-word pattern
-            // gives (20 - 4) / 4 = 4 rows. Any leftover words are dropped.
-            UInt16 lenPatternArray = (UInt16)((UInt16)(blockSize - wordOffset) / getPatternSize());
+            // gives (20 - 4) / 4 = 4 rows. Any leftover words are dropped, and a block that ends
+            // before the offset gives none.
+            UInt16 lenPatternArray = (UInt16)(Math.Max(0, blockSize - wordOffset) / getPatternSize());
             return lenPatternArray;
         }
 

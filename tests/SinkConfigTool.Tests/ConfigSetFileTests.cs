@@ -82,6 +82,7 @@ namespace SinkConfigTool.Tests
                 foreach (var block in pack(window.ConfigSet))
                     Assert.Equal(packed[block.Key], block.Value);
                 Assert.Equal("UART", window.Item("Debug Output").getDisplayValue());
+                Assert.Equal("Duration of the tone in µs.", window.Item("Tone Duration").Help);
                 Assert.Equal((ushort)8, ((ConfigItem.CfgItm_Gen<ushort>)window.Item("Default Volume")).getValue());
                 Assert.True(window.Button("Save Config Set").Enabled);
             }

@@ -27,13 +27,15 @@ namespace SinkConfigTool.Tests
         [Fact]
         public void ConnectingUploadsParsesAndCachesTheDefinitions()
         {
-            new SampleDevice();
+            var device = new SampleDevice();
+            File.WriteAllText(Path.Combine(device.Folder, "config_set.xml"),
+                              device.Xml.Replace("  <ConfigGroup Id=\"Debug\"", "  <ConfigGroup Id=\"Spare\" Node=\"Basic\"/>\n  <ConfigGroup Id=\"Debug\""));
             using (var window = new TestWindow())
             {
                 Assert.Equal(new[] { SampleDevice.SHORT_NAME }, window.refreshDeviceList());
                 window.ConnectSample();
 
-                Assert.Equal(new[] { "General", "Debug", "Tones", "Events", "Audio Prompts", "AoV Data" },
+                Assert.Equal(new[] { "General", "Spare", "Debug", "Tones", "Events", "Audio Prompts", "AoV Data" },
                              System.Linq.Enumerable.ToArray(window.ConfigSet.getNodeData().Keys));
                 Assert.Equal("Product \"QCC3024\", app build \"1234\"", window.DeviceStatus);
                 Assert.Single(Directory.GetFiles(Application.UserAppDataPath, window.ConfigSet.getHash() + ".cxml"));
@@ -129,6 +131,20 @@ namespace SinkConfigTool.Tests
                 window.connect(window.refreshDeviceList()[0]);
                 window.WaitUntil(() => window.Reports.Count == 1);
                 Assert.StartsWith("Device Error: Failed to open the device.", window.Reports[0]);
+                window.WaitForState(States.Offline_No_Config);
+            }
+        }
+
+        [Fact]
+        public void DefinitionsWithAMisspelledLocationAreReported()
+        {
+            var device = new SampleDevice();
+            File.WriteAllText(Path.Combine(device.Folder, "config_set.xml"), device.Xml.Replace("LocationUlong=\"BlockId=19, MsWord", "LocationUlong=\"BlockId=19, MSWord"));
+            using (var window = new TestWindow())
+            {
+                window.connect(window.refreshDeviceList()[0]);
+                window.WaitUntil(() => window.Reports.Count == 1);
+                Assert.Contains("Could not read LocationUlong", window.Reports[0]);
                 window.WaitForState(States.Offline_No_Config);
             }
         }

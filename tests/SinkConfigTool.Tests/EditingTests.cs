@@ -52,6 +52,16 @@ namespace SinkConfigTool.Tests
                 Assert.Equal(1, events.ItemArray.Rows.Count);
                 Assert.Equal(0x103, System.Convert.ToInt32(events.ItemArray.Rows[0]["Event"]));
 
+                // A row added with only its event set can't be written; the other groups still are.
+                System.Data.DataRow added = events.ItemArray.NewRow();
+                added["Event"] = 0x102;
+                events.ItemArray.Rows.Add(added);
+                ((ConfigItem.CfgItm_Gen<bool>)window.Item("Tones Enabled")).setValue(false);
+                Assert.True(window.writeDevice());
+                Assert.True(window.readDevice());
+                Assert.False(((ConfigItem.CfgItm_Gen<bool>)window.Item("Tones Enabled")).getValue());
+                events = (ArrayNode)window.ConfigSet.getNodeData()["Events"];
+
                 Assert.True(window.writeDevice());
                 Assert.True(window.readDevice());
                 Assert.Equal(1, ((ArrayNode)window.ConfigSet.getNodeData()["Events"]).ItemArray.Rows.Count);
