@@ -145,10 +145,9 @@ namespace SinkConfigTool
                 // Refresh after putPanel so the view is drawn once it is attached to the pane.
                 compositePanel.event_Map.RefreshView();
                 compositePanel.AutoScroll = true;
+                return;
             }
 
-            // Checked independently of the composite branch, so a node that is both kinds gets
-            // both panels added.
             ArrayNode arrayNode = this.getSelectedConfigGroup() as ArrayNode;
             if (arrayNode != null)
             {
@@ -160,10 +159,10 @@ namespace SinkConfigTool
                 this.disableLeafPaneHelper(arrayNode, summaryGrid);
                 summaryGrid.RefilterColumns();
                 summaryGrid.RefreshView();
+                return;
             }
 
-            // Any BaseNode reaches this branch, including the ones already handled above, and the
-            // return skips the root-pane check.
+            // Any other BaseNode gets the flow view, and the return skips the root-pane check.
             BaseNode baseNode = this.getSelectedConfigGroup();
             if (baseNode != null)
             {

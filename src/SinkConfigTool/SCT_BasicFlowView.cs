@@ -751,7 +751,7 @@ namespace SinkConfigTool
 						{
 							if (cfgAttributes.range.GetMax() != long.MaxValue)
 							{
-								numU16Bit.Maximum               = Convert.ToInt16(cfgAttributes.range.GetMax());
+								numU16Bit.Maximum               = Convert.ToUInt16(cfgAttributes.range.GetMax());
 							}
 							else
 							{
@@ -934,7 +934,11 @@ namespace SinkConfigTool
 		/// <param name="ctrlHandle">The Control representing the data item</param>
 		private void paintItemHelper(ConfigItem.CfgItm_Base item, Control ctrlHandle)
 		{
-			if ((UserOptions.IsTrackEnabled() && item.IsModified()) || item.matchesFilter(activeConfigSetFilter))
+			if (UserOptions.IsTrackEnabled() && item.IsModified())
+			{
+				ctrlHandle.BackColor = ConfigSetBrowserPanel.MODIFIED_COLOUR;
+			}
+			else if (item.matchesFilter(activeConfigSetFilter))
 			{
 				ctrlHandle.BackColor = ConfigSetBrowserPanel.FILTER_COLOUR;
 			}

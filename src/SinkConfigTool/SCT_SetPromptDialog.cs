@@ -80,6 +80,7 @@ namespace SinkConfigTool
                     promptToUseBox.Width = itemWidth + 10;
                 }
             }
+            newPromptGraphics.Dispose();
 
 
             // Sets placeholder text without selecting an item, so SelectedIndex stays -1 until the
@@ -286,6 +287,8 @@ namespace SinkConfigTool
             }
             else if(promptToUseBox.Text.StartsWith("file="))
             {
+                // A previously used prompt is already in the list.
+                newPromptAdded = false;
                 configuredPrompt = promptToUseBox.Text;
                 // Relies on the exact layout built by GetResultPromptString: four comma-separated
                 // fields in the order file, compression, rate, channels. A comma inside the file

@@ -112,6 +112,7 @@ namespace SinkConfigTool
                         {
                             //working out how to display the readonly value seupt as a label instead was a pain in the arse
                             ComboColumn.DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing;
+                            ComboColumn.ReadOnly = true;
                         }
                         else
                             ComboColumn.DisplayStyle = DataGridViewComboBoxDisplayStyle.ComboBox;
@@ -210,8 +211,6 @@ namespace SinkConfigTool
                 DelButtonColumn.HeaderText = "";
                 DelButtonColumn.UseColumnTextForButtonValue = true;
                 Graphics g = this.CreateGraphics();
-                // Graphics objects from CreateGraphics are never disposed here or in the width
-                // helpers.
                 DelButtonColumn.Width = (int)g.MeasureString("Delete", this.Font).Width + BUTTON_BORDER_APX;
                 if (userOptions.IsHelpEnabled())
                 {
@@ -225,6 +224,7 @@ namespace SinkConfigTool
                 DelButtonColumn.HeaderText = "";
                 DelButtonColumn.UseColumnTextForButtonValue = true;
                 DelButtonColumn.Width = (int)g.MeasureString("Insert", this.Font).Width + BUTTON_BORDER_APX;
+                g.Dispose();
                 if (userOptions.IsHelpEnabled())
                 {
                     DelButtonColumn.ToolTipText = "Click to Insert a new, uninitialised, Row (*before* the Row clicked).";
@@ -272,6 +272,7 @@ namespace SinkConfigTool
                     ComboColumn.Width = width;
                 }
             }
+            g.Dispose();
         }
 
         /// <summary>
@@ -292,6 +293,7 @@ namespace SinkConfigTool
                 if (width > BaseColumn.Width)
                     BaseColumn.Width = width;
             }
+            g.Dispose();
         }
 
         /// <summary>
@@ -358,10 +360,10 @@ namespace SinkConfigTool
 
         /// <summary>
         /// The clipboard text goes into every selected cell. Combos match it against the Display
-        /// text, checkboxes take exactly "true", and text cells parse it as hex. Unparseable text
-        /// stores 0 and reports an error. For a text cell, "1A" stores 26, even in decimal or
-        /// string columns. Writes go to the DataTable by grid row index, and OnCellValueChanged is
-        /// raised by hand so the disable logic runs.
+        /// text, checkboxes take exactly "true", and text cells take it as their column shows it:
+        /// text, hex or decimal. Unparseable text stores 0 and reports an error. Writes go to the
+        /// DataTable by grid row index, and OnCellValueChanged is raised by hand so the disable
+        /// logic runs.
         /// </summary>
         public void PasteFromClipboardToCell()
         {
@@ -401,12 +403,22 @@ namespace SinkConfigTool
                     {
                         DataGridViewTextBoxCell text = (DataGridViewTextBoxCell)cell;
                         DataRow thisRow = set.Rows[text.RowIndex];
-                        int number = 0;
+                        object number = 0;
                         try
                         {
-                            // A value above 0x7FFFFFFF throws OverflowException, which neither
-                            // catch handles.
-                            number = Convert.ToInt32(clipBoardString, 16);
+                            // Read as the column shows it: text, hex or decimal.
+                            ConfigItem.CfgItm_Base item = getConfigItemFromColumn(text.ColumnIndex);
+                            if (item.GetTypeId() == ConfigItem.eTypeId.AsciiString)
+                                number = clipBoardString;
+                            else if (item.GetAttributes().presentHex)
+                                number = Convert.ToInt64(clipBoardString, 16);
+                            else
+                                number = Convert.ToInt64(clipBoardString);
+                        }
+                        catch (OverflowException e)
+                        {
+                            ErrorCollector.Report(ErrorCollector.Severity.ERROR,
+                                ErrorCollector.Channel.INPUT_DATA, "Value from Clipboard invalid" + e.Message);
                         }
                         catch (ArgumentOutOfRangeException e)
                         {
@@ -455,9 +467,10 @@ namespace SinkConfigTool
             {
                 if (column.Text == "Insert")
                 {
+                    bool clickedNewRow = this.Rows[e.RowIndex].IsNewRow;
                     // Clicking Insert on the placeholder row first commits it to the DataTable, so
                     // the insert below works on a real data row.
-                    if (this.Rows[e.RowIndex].IsNewRow)
+                    if (clickedNewRow)
                     {
                         ((BindingSource)this.DataSource).EndEdit();
                         NotifyCurrentCellDirty(true);
@@ -466,7 +479,7 @@ namespace SinkConfigTool
                     }
                     //as long as the new rows "Below" are not being prepended, but its underlying data added
                     //do not allow insertions at the rowcount location (after the last row)
-                    if (e.RowIndex != this.NewRowIndex - 1)
+                    if (!clickedNewRow)
                     {
                         DataRowView dataRowView = this.Rows[e.RowIndex].DataBoundItem as DataRowView;
                         if (dataRowView != null)
@@ -1004,12 +1017,12 @@ namespace SinkConfigTool
         }
 
         /// <summary>
-        /// Editing controls are reused between cells, so each time an editor is shown another
-        /// KeyPress handler is attached to the same control. The filter can then run several times
-        /// per keystroke.
+        /// Editing controls are reused between cells, so the handler is detached before it is
+        /// attached again, and the filter runs once per keystroke.
         /// </summary>
         private void SGV_KeystrokeFiltering(object sender, DataGridViewEditingControlShowingEventArgs e)
         {   //fetch the event and pass it the KeyPress event function above (Control_KeyPress)
+            e.Control.KeyPress -= new KeyPressEventHandler(Control_KeyPress);
             e.Control.KeyPress += new KeyPressEventHandler(Control_KeyPress);
         }
 
@@ -1113,7 +1126,7 @@ namespace SinkConfigTool
                 if (configItm != null && configItm.isInteger())
                 {
                     ConfigItem.CfgItmAttr cfgAttr = configItm.GetAttributes();
-                    int number; 
+                    long number;
                     long min = cfgAttr.range.GetMin();
                     long max = cfgAttr.range.GetMax();
 
@@ -1124,14 +1137,14 @@ namespace SinkConfigTool
                     {
                         // HexNumber does not accept a "0x" prefix, so "0x123" fails to parse and
                         // the edit is cancelled.
-                        parseSuccess = Int32.TryParse(e.FormattedValue.ToString(), System.Globalization.NumberStyles.HexNumber,
+                        parseSuccess = Int64.TryParse(e.FormattedValue.ToString(), System.Globalization.NumberStyles.HexNumber,
                             System.Globalization.CultureInfo.InvariantCulture, out number);
                     }
                     else
                     {
                         // Uses the current culture, unlike the hex branch, which uses the
                         // invariant culture.
-                        parseSuccess = Int32.TryParse(e.FormattedValue.ToString(), out number);
+                        parseSuccess = Int64.TryParse(e.FormattedValue.ToString(), out number);
                     }
 
                     if (!parseSuccess)
@@ -1185,7 +1198,12 @@ namespace SinkConfigTool
         private void setBoundDataCellValue(int rowIndex, int columnIndex, long value)   // no row index first column
         {
             accountForRowIndexColumn(ref columnIndex);
-            getBoundData().Rows[rowIndex][columnIndex] = value;
+            // Through the grid row's own data, which for the placeholder row is not in the table yet.
+            DataRowView rowView = Rows[rowIndex].DataBoundItem as DataRowView;
+            if (rowView != null)
+                rowView[columnIndex] = value;
+            else
+                getBoundData().Rows[rowIndex][columnIndex] = value;
         }
 
         /// <summary>

@@ -377,9 +377,13 @@ namespace SinkConfigTool
 
         private void paintItemHelper(CfgItm_Base item, Control ctrlHandle, string filterText)
         {
-            // The control is highlighted when the item is modified and tracking is on, or when the
-            // item matches the filter text.
-            if ((UserOptions.IsTrackEnabled() && item.IsModified()) || item.matchesFilter(filterText))
+            // A modified item, with tracking on, gets the modified colour; otherwise an item that
+            // matches the filter text gets the filter colour.
+            if (UserOptions.IsTrackEnabled() && item.IsModified())
+            {
+                ctrlHandle.BackColor = ConfigSetBrowserPanel.MODIFIED_COLOUR;
+            }
+            else if (item.matchesFilter(filterText))
             {
                 ctrlHandle.BackColor = ConfigSetBrowserPanel.FILTER_COLOUR;
             }

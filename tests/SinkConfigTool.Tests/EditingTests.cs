@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -65,6 +66,45 @@ namespace SinkConfigTool.Tests
                 Assert.True(window.writeDevice());
                 Assert.True(window.readDevice());
                 Assert.Equal(1, ((ArrayNode)window.ConfigSet.getNodeData()["Events"]).ItemArray.Rows.Count);
+                Assert.Empty(window.Reports);
+            }
+        }
+
+        /// <summary>
+        /// Types the text into the grid's cell as a user does, and leaves the cell.
+        /// </summary>
+        private static void typeIntoCell(SCT_SummaryGridView grid, string column, int row, string text)
+        {
+            grid.CurrentCell = grid[column, row];
+            grid.BeginEdit(true);
+            grid.EditingControl.Text = text;
+            grid.EndEdit();
+        }
+
+        [Fact]
+        public void NumbersEnteredAreParsedAndKeptInTheirRange()
+        {
+            var device = new SampleDevice();
+            File.WriteAllText(System.IO.Path.Combine(device.Folder, "config_set.xml"), device.Xml
+                .Replace("Range=\"Min=0, Max=150\"", "Range=\"Min=0, Max=40000\"")
+                .Replace("Desc=\"Volume of the event's tone.\"", "Desc=\"Volume of the event's tone.\" Range=\"Min=0, Max=100\""));
+            using (var window = new TestWindow())
+            {
+                window.ConnectSample(configurable: true);
+                window.Select("Tone Settings");
+                Assert.Equal(40000, window.Find<NumericUpDown>("Default Volume").Maximum);
+
+                window.Select("Tones");
+                SCT_SummaryGridView grid = TestWindow.All<SCT_SummaryGridView>(window).Single();
+                Assert.Empty(TestWindow.All<SCT_BasicFlowView>(window));
+                typeIntoCell(grid, "Tone Duration", 0, "3000000000");
+                Assert.Equal(3000000000u, ((ArrayNode)window.ConfigSet.getNodeData()["Tones"]).ItemArray.Rows[0]["Tone Duration"]);
+
+                window.Select("Events");
+                grid = TestWindow.All<SCT_SummaryGridView>(window).Single();
+                var events = (ArrayNode)window.ConfigSet.getNodeData()["Events"];
+                typeIntoCell(grid, "Event Volume", 0, "150");
+                Assert.Equal(100, System.Convert.ToInt32(events.ItemArray.Rows[0]["Event Volume"]));
                 Assert.Empty(window.Reports);
             }
         }
