@@ -415,17 +415,12 @@ namespace SinkConfigTool
                             else
                                 number = Convert.ToInt64(clipBoardString);
                         }
-                        catch (OverflowException e)
-                        {
-                            ErrorCollector.Report(ErrorCollector.Severity.ERROR,
-                                ErrorCollector.Channel.INPUT_DATA, "Value from Clipboard invalid" + e.Message);
-                        }
                         catch (ArgumentOutOfRangeException e)
                         {
                             ErrorCollector.Report(ErrorCollector.Severity.ERROR,
                                 ErrorCollector.Channel.INPUT_DATA, e.Message);
                         }
-                        catch (FormatException e)
+                        catch (Exception e) when (e is FormatException || e is OverflowException)
                         {
                             number = 0;
                             ErrorCollector.Report(ErrorCollector.Severity.ERROR,
