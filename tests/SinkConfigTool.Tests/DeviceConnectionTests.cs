@@ -28,8 +28,7 @@ namespace SinkConfigTool.Tests
         public void ConnectingUploadsParsesAndCachesTheDefinitions()
         {
             var device = new SampleDevice();
-            File.WriteAllText(Path.Combine(device.Folder, "config_set.xml"),
-                              device.Xml.Replace("  <ConfigGroup Id=\"Debug\"", "  <ConfigGroup Id=\"Spare\" Node=\"Basic\"/>\n  <ConfigGroup Id=\"Debug\""));
+            device.Xml = device.Xml.Replace("  <ConfigGroup Id=\"Debug\"", "  <ConfigGroup Id=\"Spare\" Node=\"Basic\"/>\n  <ConfigGroup Id=\"Debug\"");
             using (var window = new TestWindow())
             {
                 Assert.Equal(new[] { SampleDevice.SHORT_NAME }, window.refreshDeviceList());
@@ -139,7 +138,7 @@ namespace SinkConfigTool.Tests
         public void DefinitionsWithAMisspelledLocationAreReported()
         {
             var device = new SampleDevice();
-            File.WriteAllText(Path.Combine(device.Folder, "config_set.xml"), device.Xml.Replace("LocationUlong=\"BlockId=19, MsWord", "LocationUlong=\"BlockId=19, MSWord"));
+            device.Xml = device.Xml.Replace("LocationUlong=\"BlockId=19, MsWord", "LocationUlong=\"BlockId=19, MSWord");
             using (var window = new TestWindow())
             {
                 window.connect(window.refreshDeviceList()[0]);

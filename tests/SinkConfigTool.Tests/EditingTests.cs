@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -85,9 +84,9 @@ namespace SinkConfigTool.Tests
         public void NumbersEnteredAreParsedAndKeptInTheirRange()
         {
             var device = new SampleDevice();
-            File.WriteAllText(System.IO.Path.Combine(device.Folder, "config_set.xml"), device.Xml
+            device.Xml = device.Xml
                 .Replace("Range=\"Min=0, Max=150\"", "Range=\"Min=0, Max=40000\"")
-                .Replace("Desc=\"Volume of the event's tone.\"", "Desc=\"Volume of the event's tone.\" Range=\"Min=0, Max=100\""));
+                .Replace("Desc=\"Volume of the event's tone.\"", "Desc=\"Volume of the event's tone.\" Range=\"Min=0, Max=100\"");
             using (var window = new TestWindow())
             {
                 window.ConnectSample(configurable: true);

@@ -33,9 +33,13 @@ namespace SinkConfigTool.Tests
                 File.Delete(cached);
         }
 
+        /// <summary>
+        /// The definitions the device holds; set before the device is first opened.
+        /// </summary>
         public string Xml
         {
             get { return File.ReadAllText(Path.Combine(Folder, "config_set.xml")); }
+            set { File.WriteAllText(Path.Combine(Folder, "config_set.xml"), value); }
         }
 
         /// <summary>
