@@ -55,8 +55,7 @@ namespace SinkConfigTool
 
 			// The most significant part is shifted by the width of the least significant part: MS
 			// 0x3 with an 8-bit LS 0x45 gives 0x345.
-			UInt32 toReturn =  LsWord | ((UInt32)MsWord << (LocLsw.sizeInBits));
-			return toReturn;
+			return LsWord | ((UInt32)MsWord << (LocLsw.sizeInBits));
 		}
 
         // IPackedBinInsert methods
@@ -102,7 +101,7 @@ namespace SinkConfigTool
         // IPackedBinExtract methods for Strings
         public string ExtractPackedString(CfgItmAttr Loc)
 		{
-			UInt16 maxLen = (UInt16) 128;	// set a default cap
+			UInt16 maxLen = CfgItm_Str.MAX_CHAR_LIMIT;	// set a default cap
 			
 			return ExtractPackedString(maxLen, Loc, 0);
 		}
@@ -116,7 +115,7 @@ namespace SinkConfigTool
         } 
         public string ExtractPackedString(CfgItmAttr Loc, UInt16 offset)
         {
-			UInt16 maxLen = (UInt16) 128;	// set a default cap
+			UInt16 maxLen = CfgItm_Str.MAX_CHAR_LIMIT;	// set a default cap
 			
 			return ExtractPackedString(maxLen, Loc, offset);
         }
@@ -126,11 +125,11 @@ namespace SinkConfigTool
 			// A Len of 0 returns an empty string without reading anything.
 			bool   maxLenReached  = (Len == 0);
 
-			StringBuilder strBuilder = new StringBuilder("", 128);
+			StringBuilder strBuilder = new StringBuilder("", CfgItm_Str.MAX_CHAR_LIMIT);
             UInt16 currWordLocation = 0;
 
 			// The length is capped at 128 characters whatever Len is.
-			UInt16 str_len_to_extract = Math.Min(Len, (ushort) 128);
+			UInt16 str_len_to_extract = Math.Min(Len, CfgItm_Str.MAX_CHAR_LIMIT);
 
 			while (!foundNullChar && !maxLenReached)
             {
@@ -182,7 +181,7 @@ namespace SinkConfigTool
 		public void InsertPackedString(string ToWrite, CfgItmAttr Loc, UInt16 offset)
 		{
 			// 127 bytes rounds up to 64 words here, and there is no padding in this overload.
-			UInt16 max_length_bytes = (ushort) 127;
+			UInt16 max_length_bytes = 127;
 
 			UInt16 wordsWritten = InsertPackedStringHelper(ToWrite, Loc, max_length_bytes, offset);
 			// An even-length string fills its last word, so a null word after it ends the string.
@@ -193,12 +192,12 @@ namespace SinkConfigTool
 		}
         public void InsertPackedString(UInt16 Len, string ToWrite, CfgItmAttr Loc)
         {
-			InsertPackedString(Len, ToWrite, Loc, (ushort) 0);
+			InsertPackedString(Len, ToWrite, Loc, 0);
         }
 
         public void InsertPackedString(UInt16 Len, string ToWrite, CfgItmAttr Loc, UInt16 offset)
         {
-			UInt16 max_length_bytes = (ushort) Math.Min(Len, (ushort) 128);
+			UInt16 max_length_bytes = Math.Min(Len, CfgItm_Str.MAX_CHAR_LIMIT);
 			
 			ushort remainingSize = InsertPackedStringHelper(ToWrite, Loc, max_length_bytes, offset);
 			
