@@ -853,7 +853,7 @@ namespace ConfigXml
 						{   
 						// The value is parsed again as a full 32-bit hex number, since the earlier
 						// Int32 parse overflows above 0x7FFFFFFF.
-						UInt32 val32 = (uint)Convert.ToUInt32(strValue, 16);
+						UInt32 val32 = Convert.ToUInt32(strValue, 16);
 						temp.Initialise(val32);
 					}
 				}

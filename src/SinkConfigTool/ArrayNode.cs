@@ -186,7 +186,7 @@ namespace SinkConfigTool
         /// </summary>
         protected UInt16 getWordOffsetIndexingFromZero()
         {
-            int wordOffset = ((int)getWordOffset()) - 1;
+            int wordOffset = getWordOffset() - 1;
 
             if (wordOffset < 0)
             {

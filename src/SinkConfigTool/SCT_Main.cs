@@ -299,7 +299,7 @@ namespace SinkConfigTool
 
         public void indicateConfigSetUploadProgress(ushort percentage)
         {
-            onUiThread(() => uploadProgress.Value = Math.Min((int)percentage, uploadProgress.Maximum));
+            onUiThread(() => uploadProgress.Value = Math.Min(percentage, uploadProgress.Maximum));
         }
 
         public void indicateConfigSetUploaded(IConfigSet uploadedConfigSet, IDeviceInfo deviceInfo)

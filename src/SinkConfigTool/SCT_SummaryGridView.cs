@@ -944,7 +944,7 @@ namespace SinkConfigTool
                         String cellstr = e.Value as string;
                         if (cellstr.Length > asciiStringItem.fixedLength)
                         {
-                            e.Value = cellstr.Substring(0, (int)asciiStringItem.fixedLength);
+                            e.Value = cellstr.Substring(0, asciiStringItem.fixedLength);
                             e.ParsingApplied = true;
                         }
                     }

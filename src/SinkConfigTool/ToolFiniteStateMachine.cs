@@ -613,8 +613,7 @@ namespace SinkConfigTool
         private object transSaveConfigSetDump(object param)
         {
             String filename = param as String;
-            object result = createConfigSetDumpFile(filename);
-            return result;
+            return createConfigSetDumpFile(filename);
         }
 
         private object transDeviceModeChangeStarting(object noParam)

@@ -90,8 +90,7 @@ namespace SinkConfigTool
             // For example, a 20-word block with an offset of 5 (index 4) and a 4-word pattern
             // gives (20 - 4) / 4 = 4 rows. Any leftover words are dropped, and a block that ends
             // before the offset gives none.
-            UInt16 lenPatternArray = (UInt16)(Math.Max(0, blockSize - wordOffset) / getPatternSize());
-            return lenPatternArray;
+            return (UInt16)(Math.Max(0, blockSize - wordOffset) / getPatternSize());
         }
 
         protected void initBlockForPatternArray(SCT_PackedBin packedBin)

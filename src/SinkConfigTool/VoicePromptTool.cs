@@ -137,28 +137,28 @@ namespace SinkConfigTool
             string description = "";
             switch (returnValue)
             {
-                case (int)VP_PY_FAIL_COMPRESSION:
+                case VP_PY_FAIL_COMPRESSION:
                     description = "Invalid or unexpected encoding format found.";
                     break;
-                case (int)VP_PY_FAIL_CHANNELS:
+                case VP_PY_FAIL_CHANNELS:
                     description = "Number of audio channels doesn't match expectation for chosen compression or reflect specified input argument.";
                     break;
-                case (int)VP_PY_FAIL_SAMPLE_RATE:
+                case VP_PY_FAIL_SAMPLE_RATE:
                     description = "Sample Rate of input file is incorrect.";
                     break;
-                case (int)VP_PY_FAIL_BPS:
+                case VP_PY_FAIL_BPS:
                     description = "Expects 16 bits per sample.";
                     break;
-                case (int)VP_PY_FAIL_NOT_THERE:
+                case VP_PY_FAIL_NOT_THERE:
                     description = "Specified input file does not exist.";
                     break;
-                case (int)VP_PY_FAIL_OPTIONS:
+                case VP_PY_FAIL_OPTIONS:
                     description = "Incorrect options supplied to Py script.";
                     break;
-                case (int)VP_PY_FAIL_DESTINATION:
+                case VP_PY_FAIL_DESTINATION:
                     description = "Could not create destination file.";
                     break;
-                case (int)VP_PY_FAIL_FILE_EXTENSION:
+                case VP_PY_FAIL_FILE_EXTENSION:
                     description = "Specified input file extension does not match the specified content.";
                     break;
                 default:
